@@ -401,18 +401,17 @@ namespace Kactus.Gateway
             }
             catch (CommunicationException ex)
             {
-                // A lost connection or a timeout is reported as 0 with the exception text in the
-                // error output, so a caller that checks only for 1 will take it as a successful
-                // login; this also keeps InicializaServer from throwing.
+                // A lost connection or a timeout is reported as 1 with the exception text in the
+                // error output, so InicializaServer stops instead of retrying on a dead channel.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
 
             catch (Exception ex)
@@ -646,8 +645,8 @@ namespace Kactus.Gateway
             }
             catch (CommunicationException ex)
             {
-                // As with ProgramLogin, a transport failure or a timeout returns 0 and puts the
-                // exception text in pStError; there is no retry and no exception.
+                // A transport failure or a timeout returns 0 and puts the exception text in
+                // pStError; there is no retry and no exception.
                 pDataOut = 0;
                 pStError = ex.Message;
                 return 0;

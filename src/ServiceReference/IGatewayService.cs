@@ -19,6 +19,7 @@ namespace Kactus.Gateway.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKGnPmtabWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKGnPmtabWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKGnPmtabWCF/AS_GetParams", ReplyAction="http://kactus/IKGnPmtabWCF/AS_GetParamsResponse")]
