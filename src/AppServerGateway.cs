@@ -52,13 +52,15 @@ namespace Kactus.Gateway
         }
 
         /// <summary>
-        /// Always replaces the channel without closing the previous one, and saves both values so
-        /// InicializaServer can rebuild the same connection later.
+        /// Aborts the previous channel and replaces it, and saves both values so InicializaServer
+        /// can rebuild the same connection later.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IGatewayService>(valueA, valueB).Channel;
         }
 
@@ -79,8 +81,8 @@ namespace Kactus.Gateway
         public object AS_ApplyUpdates(string ProviderName, Object Delta, int MaxErrors, out int ErrorCount, ref Object OwnerData)
         {
             // A fault from the server is passed on as a COM error without retrying, because the
-            // server answered; only transport failures and timeouts lead to a reconnect and one
-            // more attempt.
+            // server answered; only transport failures lead to a reconnect and one more attempt.
+            // A timeout is not retried, since the server may already have applied the delta.
             try
             {
                 Object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -107,14 +109,9 @@ namespace Kactus.Gateway
 
                 return result;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
-                InicializaServer();
-                Object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null)
-                    return System.DBNull.Value;
-
-                return result;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             //Usando el tipo Excepcion para manejo de cualquier excepcion nativa General
             catch (Exception ex)
@@ -605,7 +602,7 @@ namespace Kactus.Gateway
             }
             catch (CommunicationException)
             {
-                // The input is cast again inside each retry branch because the variable declared
+                // The input is cast again inside the retry branch because the variable declared
                 // in the try block is not in scope in the catch.
                 InicializaServer();
                 object[] pDataINA = (Object[])pDataIN;
@@ -614,14 +611,10 @@ namespace Kactus.Gateway
                 pDataOUT = pDataOUTA;
                 return result;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
-                InicializaServer();
-                object[] pDataINA = (Object[])pDataIN;
-                Object[] pDataOUTA;
-                int result = com.EjecutarSQL(pDataINA, out pDataOUTA, out pStError);
-                pDataOUT = pDataOUTA;
-                return result;
+                // A timeout is not retried, since the server may already have run the statement.
+                throw new COMException(ex.GetType().FullName + "  " + (Message));
             }
             catch (Exception ex)
             {
@@ -701,7 +694,8 @@ namespace Kactus.Gateway
             if (com != null)
             {
                 // The channel created through ServiceWrapper can be cast to IClientChannel; Close
-                // on a faulted channel would throw, so a faulted channel is aborted instead.
+                // on a faulted channel would throw, so a faulted channel, or one whose Close fails,
+                // is aborted instead.
                 IClientChannel channel = (IClientChannel)com;
                 if (channel.State == CommunicationState.Faulted)
                 {
@@ -709,7 +703,18 @@ namespace Kactus.Gateway
                 }
                 else
                 {
-                    channel.Close();
+                    try
+                    {
+                        channel.Close();
+                    }
+                    catch (CommunicationException)
+                    {
+                        channel.Abort();
+                    }
+                    catch (System.TimeoutException)
+                    {
+                        channel.Abort();
+                    }
                 }
             }
         }

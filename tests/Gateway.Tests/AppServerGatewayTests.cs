@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using System.Threading;
 using AppServer;
 using Kactus.Gateway;
@@ -41,6 +43,13 @@ namespace Gateway.Tests
         {
             server.Stop();
             server.Start(port);
+        }
+
+        private void TimeOutCalls()
+        {
+            // No reply can come within a tick, so the next call times out.
+            IContextChannel channel = (IContextChannel)typeof(AppServerGateway).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gateway);
+            channel.OperationTimeout = TimeSpan.FromTicks(1);
         }
 
         [Fact]
@@ -92,12 +101,15 @@ namespace Gateway.Tests
         }
 
         [Fact]
-        public void AS_ApplyUpdates_ReturnsDBNullForANullResult()
+        public void AS_ApplyUpdates_ReturnsDBNullForANullResultAndIsNotResentAfterATimeout()
         {
             LogIn();
             int errorCount;
             Assert.Equal(DBNull.Value, gateway.AS_ApplyUpdates("dspClientes", new object[] { "delta" }, -1, out errorCount, ref ownerData));
             Assert.Equal(0, errorCount);
+
+            TimeOutCalls();
+            Assert.Contains(Inactivity, Assert.Throws<COMException>(() => gateway.AS_ApplyUpdates("dspClientes", new object[] { "delta" }, -1, out errorCount, ref ownerData)).Message);
         }
 
         [Fact]
@@ -149,7 +161,7 @@ namespace Gateway.Tests
         }
 
         [Fact]
-        public void SqlProcessAndCount_ReturnTheServerAnswers()
+        public void SqlProcessAndCount_ReturnTheServerAnswersAndSqlIsNotResentAfterATimeout()
         {
             LogIn();
             object[] input = { "SELECT 1", 7 };
@@ -160,6 +172,9 @@ namespace Gateway.Tests
             Assert.Equal(2, gateway.GenerarCount(input, out dataOut, out error));
             Assert.Equal(input, dataOut);
             Assert.Equal("", error);
+
+            TimeOutCalls();
+            Assert.Contains(Inactivity, Assert.Throws<COMException>(() => gateway.EjecutarSQL(input, out dataOut, out error)).Message);
         }
 
         [Fact]
