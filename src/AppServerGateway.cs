@@ -25,8 +25,8 @@ namespace Kactus.Gateway
         private object g_data_in;//variable que guarda el valor en caso de que se reinicie el server
         private object g_data_out;//variable qur guarda el out necesario en caso de que se reinicie el server
         private string g_Txterror;//variable qur guarda el out necesario en caso de que se reinicie el server
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         #endregion
         public AppServerGateway()
@@ -42,7 +42,7 @@ namespace Kactus.Gateway
             // Reconnection order matters: the channel is rebuilt from the saved endpoint values
             // first, and only then is the saved login replayed on the new channel, because the
             // service contract requires a session.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // A login result of 1 means the server refused the replayed login; its error text
             // becomes the COM error and the interrupted call is not retried.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -55,13 +55,13 @@ namespace Kactus.Gateway
         /// Aborts the previous channel and replaces it, and saves both values so InicializaServer
         /// can rebuild the same connection later.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<IGatewayService>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IGatewayService>(host, port).Channel;
         }
 
         #endregion
