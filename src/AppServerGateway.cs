@@ -386,9 +386,8 @@ namespace Kactus.Gateway
                 g_data_in = p_data_in;
                 // Input that is not an object[] causes an InvalidCastException here, which the
                 // general handler below turns into a COM error.
-                Object[] pDataIn = (Object[])p_data_in;
                 Object[] pDataOut;
-                int result = com.ProgramLogin(pDataIn, out pDataOut, out p_txtError);
+                int result = com.ProgramLogin((Object[])p_data_in, out pDataOut, out p_txtError);
                 p_data_out = pDataOut;
                 return result;
             }
@@ -460,8 +459,7 @@ namespace Kactus.Gateway
         {
             try
             {
-                DateTime Result = com.BuscarFechaServidor();
-                return Result;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException ex)
             {
@@ -511,9 +509,8 @@ namespace Kactus.Gateway
         {
             try
             {
-                object[] pArrProgramaTemp = (Object[])pArrPrograma;
                 Object[] pDataOUTA;
-                com.BuscarPathProgramaArreglo(pArrProgramaTemp, pStParams, pStTipUsua, pStCodUsua, out pDataOUTA);
+                com.BuscarPathProgramaArreglo((Object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUTA);
                 pDataOUT = pDataOUTA;
             }
             catch (FaultException ex)
@@ -538,9 +535,7 @@ namespace Kactus.Gateway
         {
             try
             {
-                object[] pArrTablasTemp = (Object[])pDataIN;
-                int result = com.GenerarRMT(pArrTablasTemp);
-                return result;
+                return com.GenerarRMT((Object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -564,8 +559,7 @@ namespace Kactus.Gateway
         {
             try
             {
-                object[] pDataINA = (Object[])pDataIN;
-                com.AsignaEmpresa(pDataINA);
+                com.AsignaEmpresa((Object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -590,9 +584,8 @@ namespace Kactus.Gateway
         {
             try
             {
-                object[] pDataINA = (Object[])pDataIN;
                 Object[] pDataOUTA;
-                int result = com.EjecutarSQL(pDataINA, out pDataOUTA, out pStError);
+                int result = com.EjecutarSQL((Object[])pDataIN, out pDataOUTA, out pStError);
                 pDataOUT = pDataOUTA;
                 return result;
             }
@@ -602,12 +595,9 @@ namespace Kactus.Gateway
             }
             catch (CommunicationException)
             {
-                // The input is cast again inside the retry branch because the variable declared
-                // in the try block is not in scope in the catch.
                 InicializaServer();
-                object[] pDataINA = (Object[])pDataIN;
                 Object[] pDataOUTA;
-                int result = com.EjecutarSQL(pDataINA, out pDataOUTA, out pStError);
+                int result = com.EjecutarSQL((Object[])pDataIN, out pDataOUTA, out pStError);
                 pDataOUT = pDataOUTA;
                 return result;
             }
@@ -626,9 +616,8 @@ namespace Kactus.Gateway
         {
             try
             {
-                object[] pDataINA = (Object[])pDataIn;
                 Object[] pDataOUTA;
-                int result = com.Procesar(pDataINA, out pDataOUTA, out pStError);
+                int result = com.Procesar((Object[])pDataIn, out pDataOUTA, out pStError);
                 pDataOut = pDataOUTA;
                 return result;
             }
@@ -660,9 +649,8 @@ namespace Kactus.Gateway
         {
             try
             {
-                object[] pDataInA = (Object[])pDataIn;
                 Object[] pDataOutA;
-                int result = com.GenerarCount(pDataInA, out pDataOutA, out pStError);
+                int result = com.GenerarCount((Object[])pDataIn, out pDataOutA, out pStError);
                 pDataOut = pDataOutA;
                 return result;
             }
