@@ -47,9 +47,13 @@ namespace Gateway.Tests
 
         private void TimeOutCalls()
         {
-            // No reply can come within a tick, so the next call times out.
+            // The stand-in prints each call before it answers, so holding the console for a second
+            // holds the next reply back past the channel's timeout; a resent call would be answered.
             IContextChannel channel = (IContextChannel)typeof(AppServerGateway).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gateway);
-            channel.OperationTimeout = TimeSpan.FromTicks(1);
+            channel.OperationTimeout = TimeSpan.FromMilliseconds(100);
+            ManualResetEventSlim held = new ManualResetEventSlim();
+            new Thread(() => { lock (Console.Out) { held.Set(); Thread.Sleep(1000); } }).Start();
+            held.Wait();
         }
 
         [Fact]
